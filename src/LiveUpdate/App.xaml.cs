@@ -23,11 +23,12 @@ namespace LiveUpdate
 
             KillMainExe(exeModuleName);
 
-            DeCompressionZip(zipPath, zipDestPath);
-
-            //압축푼 파일 실행
-            ProcessStartInfo psi = new ProcessStartInfo(exeFilePath);
-            Process.Start(psi);
+            if (DeCompressionZip(zipPath, zipDestPath))
+            {
+                //압축푼 파일 실행
+                ProcessStartInfo psi = new ProcessStartInfo(exeFilePath);
+                Process.Start(psi);
+            }
 
 
             //라이브 업데이트 종료  
@@ -39,7 +40,7 @@ namespace LiveUpdate
 
         private static void KillMainExe(string moduleName)
         {
-            Process[] ps = Process.GetProcesses();
+            Process[] ps = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(moduleName));
 
             foreach (Process p in ps)
             {
