@@ -82,15 +82,15 @@ namespace LiveUpdate
                 {
                     if (theEntry.IsFile == true)
                     {
-                        string s1 = theEntry.Name;
+                        string entryName = theEntry.Name;
                         string fileName = Path.Combine(destFolder, theEntry.Name);
 
                         if (!IsInsideFolder(destFolder, fileName))
                         {
-                            throw new IOException("Invalid entry path: " + s1);
+                            throw new IOException("Invalid entry path: " + entryName);
                         }
 
-                        string[] name = s1.Split('\\', '/');
+                        string[] name = entryName.Split('\\', '/');
 
 
                         if (name.Length > 1)
