@@ -71,10 +71,10 @@ namespace LiveUpdate
             try
             {
                 //압축 파일 경로
-                ZipInputStream ZipInputStreamObj = new ZipInputStream(File.OpenRead(zipPath));
+                ZipInputStream zipStream = new ZipInputStream(File.OpenRead(zipPath));
 
                 //압축풀기 엔트리
-                ZipEntry theEntry = ZipInputStreamObj.GetNextEntry();
+                ZipEntry theEntry = zipStream.GetNextEntry();
 
                 Directory.CreateDirectory(destFolder);
 
@@ -115,7 +115,7 @@ namespace LiveUpdate
                         while (true)
                         {
                             byte[] buffer = new byte[1024];
-                            int bufferSize = ZipInputStreamObj.Read(buffer, 0, buffer.Length);
+                            int bufferSize = zipStream.Read(buffer, 0, buffer.Length);
 
                             if (bufferSize > 0)
                             {
@@ -132,7 +132,7 @@ namespace LiveUpdate
 
                     }
 
-                    theEntry = ZipInputStreamObj.GetNextEntry();
+                    theEntry = zipStream.GetNextEntry();
                 }
             }
             catch (Exception ex)
