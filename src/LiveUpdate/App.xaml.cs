@@ -115,11 +115,11 @@ namespace LiveUpdate
                         while (true)
                         {
                             byte[] buffer = new byte[1024];
-                            int bufferSize = zipStream.Read(buffer, 0, buffer.Length);
+                            int bytesRead = zipStream.Read(buffer, 0, buffer.Length);
 
-                            if (bufferSize > 0)
+                            if (bytesRead > 0)
                             {
-                                fileStreamObj.Write(buffer, 0, bufferSize);
+                                fileStreamObj.Write(buffer, 0, bytesRead);
                             }
                             else
                             {
